@@ -35,7 +35,7 @@ namespace Neurotec.Surveillance
 		/// </summary>
 		static NSurveillanceDetectionDetails()
 		{
-			NTypeMap.Add(NSurveillanceDetectionDetailsTypeOf, typeof(NSurveillanceDetectionResult), h => new NSurveillanceDetectionDetails(h), typeof(NSurveillanceEventDetails), typeof(NVehicleDetails), typeof(NClothingDetails));
+			NTypeMap.Add(NSurveillanceDetectionDetailsTypeOf, typeof(NSurveillanceDetectionDetails), h => new NSurveillanceDetectionDetails(h), typeof(NSurveillanceEventDetails), typeof(NVehicleDetails), typeof(NClothingDetails));
 		}
 
 		private NSurveillanceDetectionDetails(HNObject handle)

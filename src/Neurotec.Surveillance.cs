@@ -33,9 +33,6 @@ namespace Neurotec.Surveillance
 		/// </summary>
 		public NPolygonSearchArea() : this(Create())
 		{
-			// The collection keeps no points of its own; it wraps this object's native handle, so
-			// it is built once here and every read or change goes through the native point calls.
-			_points = new PointCollection(this);
 		}
 
 		#endregion
@@ -78,12 +75,14 @@ namespace Neurotec.Surveillance
 		}
 
 		/// <summary>
-		/// Used by the type map to wrap a handle the engine hands back; an instance built this way
-		/// never runs the public constructor's body, so _points stays null and Points returns null
-		/// for it.
+		/// Every constructor funnels through here, including the type map wrapping a handle the
+		/// engine hands back. The collection keeps no points of its own; it wraps this object's
+		/// native handle, so it is built once here and every read or change goes through the native
+		/// point calls.
 		/// </summary>
 		private NPolygonSearchArea(HNObject handle) : base(handle)
 		{
+			_points = new PointCollection(this);
 		}
 
 		#endregion
@@ -143,7 +142,7 @@ namespace Neurotec.Surveillance
 			protected override System.Func<NObject, object> GetObjectToCollection()
 			{
 				// The base collection uses this to map a native owner back to its managed
-				// collection, so it must return the same _points instance created in the public
+				// collection, so it must return the same _points instance created in the
 				// constructor.
 				return o => ((NPolygonSearchArea)o)._points;
 			}
