@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using Neurotec.Surveillance;
 using Xunit;
 
@@ -26,6 +28,28 @@ public class SearchAreaTests
 		area.Points.Clear();
 		Assert.Empty(area.Points);
 		Assert.Throws<ArgumentOutOfRangeException>(() => area.Points.RemoveAt(0));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	static NSurveillanceSource SourceWithAreas()
+	{
+		var source = new NSurveillanceSource();
+		var polygon = new NPolygonSearchArea();
+		polygon.Points.Add(new PointF(1, 2));
+		source.SearchArea.Add(polygon);
+		source.SearchArea.Add(new NRectangleSearchArea());
+		return source;
+	}
+
+	[Fact]
+	public void AreasReadBackFromASourceKeepTheirClassAndPoints()
+	{
+		var source = SourceWithAreas();
+		GC.Collect(); // the wrappers made by the constructors are gone: the areas come back from their handles
+		GC.WaitForPendingFinalizers();
+		var areas = source.SearchArea.ToArray();
+		Assert.Equal(new PointF(1, 2), Assert.IsType<NPolygonSearchArea>(areas[0]).Points.Single());
+		Assert.IsType<NRectangleSearchArea>(areas[1]);
 	}
 
 	[Fact]
