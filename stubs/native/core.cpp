@@ -169,7 +169,7 @@ std::vector<NCallbackObj *> NCallbackList::Snapshot(int key)
 	std::lock_guard<std::mutex> g(lock);
 	std::vector<NCallbackObj *> r;
 	for (auto & i : items)
-		if (key == -1 || i.first == key) r.push_back((NCallbackObj *)NRef(i.second));
+		if (i.first == key || i.first == -1) r.push_back((NCallbackObj *)NRef(i.second));
 	return r;
 }
 

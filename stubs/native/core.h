@@ -148,7 +148,7 @@ struct NCallbackList
 	std::vector<std::pair<int, NCallbackObj *>> items; // (key, callback); key is e.g. the event type
 	void Add(void * hCallback, int key = 0);          // keeps its own reference
 	void Remove(void * hCallback, int key = 0);       // throws N_E_ARGUMENT when not there
-	std::vector<NCallbackObj *> Snapshot(int key);    // new references, to be NUnref'd; key -1 matches all
+	std::vector<NCallbackObj *> Snapshot(int key);    // those of key and of -1 (any); new references, to be NUnref'd
 	~NCallbackList();
 };
 

@@ -19,12 +19,6 @@ static void Release(std::vector<NObject *> & items)
 	items.clear();
 }
 
-static std::vector<NObject *> Refs(const std::vector<NObject *> & items)
-{
-	for (NObject * o : items) NRef(o);
-	return items;
-}
-
 template <class T> static void OutAt(const std::vector<T *> & items, int index, void ** phValue)
 {
 	if (index < 0 || index >= (int)items.size()) NThrow(N_E_INDEX_OUT_OF_RANGE, "Index " + std::to_string(index) + " is out of range");

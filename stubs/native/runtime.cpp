@@ -86,13 +86,7 @@ static void RaiseSourcesChanged(NSurveillanceObj * s, int action, int index, NOb
 static void RaiseEvent(NSurveillanceObj * s, int type, std::vector<NSurveillanceEventDetailsObj *> details)
 {
 	if (details.empty()) return;
-	std::vector<NCallbackObj *> cbs;
-	{
-		std::lock_guard<std::mutex> g(s->events.lock);
-		for (auto & i : s->events.items)
-			if (i.first == type || i.first == EV_ANY) cbs.push_back((NCallbackObj *)NRef(i.second));
-	}
-	for (NCallbackObj * cb : cbs)
+	for (NCallbackObj * cb : s->events.Snapshot(type))
 	{
 		((EventProc)cb->fn)(s, type, (void **)details.data(), (int)details.size(), cb->param);
 		NUnref(cb);
@@ -166,12 +160,6 @@ struct Track
 		for (NObject * o : history) NUnref(o);
 	}
 };
-
-static std::vector<NObject *> Refs(const std::vector<NObject *> & items)
-{
-	for (NObject * o : items) NRef(o);
-	return items;
-}
 
 static NObjectDirectionDetails Direction(NRect from, NRect to)
 {

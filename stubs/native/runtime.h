@@ -7,6 +7,13 @@
 enum { EV_IMAGE_CAPTURED = 1, EV_FACES_DETECTED = 2, EV_APPEARED = 3, EV_TRACK = 4, EV_DISAPPEARED = 5, EV_MERGED = 12, EV_SPLIT = 13, EV_ANY = -1 };
 const int64_t FRAME_TICKS = 400000; // 40 ms in 100 ns ticks
 
+// The same objects, each with one more reference.
+inline std::vector<NObject *> Refs(const std::vector<NObject *> & items)
+{
+	for (NObject * o : items) NRef(o);
+	return items;
+}
+
 N_DECLARE_TYPE(NSurveillanceEventDetails)
 N_DECLARE_TYPE(NTrackingDetails)
 
