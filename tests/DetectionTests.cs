@@ -82,6 +82,19 @@ public class DetectionTests
 	}
 
 	[Fact]
+	public void HandMadeDetailsGiveBackWhatTheyAreGiven()
+	{
+		var all = Detect();
+		var face = all.Single(d => d.SubjectType == NSurveillanceModalityType.Faces).Face;
+		var vehicle = Of(all, NSurveillanceObjectType.Car).VehicleDetails;
+		var plate = Plate(all).LicensePlateDetails;
+		var details = new NSurveillanceDetectionDetails { Face = face, VehicleDetails = vehicle, LicensePlateDetails = plate };
+		Assert.Equal((face, vehicle, plate), (details.Face, details.VehicleDetails, details.LicensePlateDetails));
+		details.VehicleDetails = null;
+		Assert.Equal((face, null, plate), (details.Face, details.VehicleDetails, details.LicensePlateDetails));
+	}
+
+	[Fact]
 	public void DetectBeforeInitializeFails()
 	{
 		var e = Assert.ThrowsAny<Exception>(() => new NSurveillanceEngine().Detect(Scene));

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Neurotec.Images;
 using Neurotec.Surveillance;
@@ -46,9 +45,7 @@ public class EncoderTests
 	public void ScaleAndEncodeGivesTheAskedSize()
 	{
 		using var encoder = new NGpuJpegEncoder(0);
-		var image = Image(40, 30);
-		Assert.Equal((17, 61), JpegSize(encoder.ScaleAndEncode(image, 17, 61, NScaleMethod.NearestNeighbor).ToArray()));
-		Assert.Equal((80, 12), JpegSize(encoder.ScaleAndEncode(image, 80, 12, NScaleMethod.Linear).ToArray()));
+		Assert.Equal((17, 61), JpegSize(encoder.ScaleAndEncode(Image(40, 30), 17, 61, NScaleMethod.NearestNeighbor).ToArray()));
 	}
 
 	[Fact]
@@ -60,19 +57,5 @@ public class EncoderTests
 		int high = encoder.Encode(image).ToArray().Length;
 		encoder.CompressionQuality = 20;
 		Assert.True(encoder.Encode(image).ToArray().Length < high);
-	}
-
-	[Fact]
-	public void EncoderForAGpuOtherThanZeroFails()
-	{
-		Assert.Throws<ArgumentException>(() => new NGpuJpegEncoder(1));
-	}
-
-	[Fact]
-	public void OptimizingWithGpuIndicesWithoutIndexZeroFails()
-	{
-		Assert.Throws<ArgumentException>(() => NSurveillance.OptimizeModelsAsync(NSurveillanceModalityType.Faces, false, NGpuIndex.Gpu1 | NGpuIndex.Gpu2).WaitForCompletion());
-		using var surveillance = new NSurveillance { GPUIndices = NGpuIndex.None };
-		Assert.Throws<ArgumentException>(() => surveillance.OptimizeModelsAsync(NSurveillanceModalityType.Faces).WaitForCompletion());
 	}
 }

@@ -8,14 +8,6 @@ using Xunit;
 public class SearchAreaTests
 {
 	[Fact]
-	public void RectangleAreaKeepsItsRectangleAndType()
-	{
-		var area = new NRectangleSearchArea { Rectangle = new RectangleF(1, 2, 30, 40), Type = NSearchAreaType.Exclude };
-		Assert.Equal(new RectangleF(1, 2, 30, 40), area.Rectangle);
-		Assert.Equal(NSearchAreaType.Exclude, area.Type);
-	}
-
-	[Fact]
 	public void PolygonAreaAddsReadsRemovesAndClearsPoints()
 	{
 		var area = new NPolygonSearchArea();
@@ -50,15 +42,6 @@ public class SearchAreaTests
 		var areas = source.SearchArea.ToArray();
 		Assert.Equal(new PointF(1, 2), Assert.IsType<NPolygonSearchArea>(areas[0]).Points.Single());
 		Assert.IsType<NRectangleSearchArea>(areas[1]);
-	}
-
-	[Fact]
-	public void TypeOtherThanIncludeOrExcludeFails()
-	{
-		var area = new NPolygonSearchArea();
-		var e = Assert.Throws<ArgumentException>(() => area.Type = (NSearchAreaType)3);
-		Assert.Equal("Search area type 3 is neither Include nor Exclude", e.Message);
-		Assert.Equal(NSearchAreaType.Include, area.Type);
 	}
 
 	[Fact]

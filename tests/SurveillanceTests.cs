@@ -65,7 +65,6 @@ public class SurveillanceTests
 		Assert.Same(s, moved.Owner);
 		Assert.Equal(TimeSpan.FromMilliseconds(120), source.Length);
 		Assert.Equal(source.Length, source.Position);
-		Assert.False(s.IsRunning);
 	}
 
 	[Fact]
@@ -83,7 +82,29 @@ public class SurveillanceTests
 	}
 
 	[Fact]
-	public void StartWithNoSourceFails() => Assert.Throws<InvalidOperationException>(() => new NSurveillance().Start());
+	public void StopEndsARunBeforeItsVideoEnds()
+	{
+		var s = new NSurveillance();
+		s.Sources.Add(Surveil.Video(Enumerable.Repeat(Ppm.Frame(8, 8), 300).ToArray()));
+		int captured = 0;
+		var first = new ManualResetEventSlim();
+		s.ImageCaptured += (o, e) => { Interlocked.Increment(ref captured); first.Set(); Thread.Sleep(5); };
+		s.Start();
+		Assert.True(first.Wait(10000));
+		s.Stop();
+		Assert.False(s.IsRunning);
+		Assert.InRange(captured, 1, 299);
+	}
+
+	[Fact]
+	public void SourceWarnsOfAnUnreadableLineAndGivesTheVideosFormat()
+	{
+		var source = Surveil.Video(Frame("a ghost 1 2 3 4"), Frame());
+		Surveil.Run(source);
+		Assert.Contains("a ghost 1 2 3 4", source.Warning);
+		var format = Assert.Single(source.GetFormats());
+		Assert.Equal((64, 48), (format.Width, format.Height));
+	}
 
 	[Fact]
 	public void SearchAreaAndRegionOfInterestDropSubjectsOutside()

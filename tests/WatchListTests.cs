@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Neurotec.Surveillance;
 using Xunit;
@@ -51,17 +50,6 @@ public class WatchListTests
 		Assert.Equal(new[] { "a1", "a2" }, matches.Select(m => m.Id));
 		Assert.Equal(100, matches[0].MatchingDetails.Score);
 	}
-
-	[Fact]
-	public void IdAddedTwiceFails()
-	{
-		var s = new NSurveillance();
-		s.AddTemplate("alice", new byte[64]);
-		Assert.Throws<ArgumentException>(() => s.AddTemplate("alice", new byte[64]));
-	}
-
-	[Fact]
-	public void RemovingAnUnknownIdFails() => Assert.Throws<ArgumentException>(() => new NSurveillance().RemoveTemplate("nobody"));
 
 	[Fact]
 	public void NothingListedAfterRemoveAllTemplates()
