@@ -122,7 +122,7 @@ namespace Neurotec.Surveillance
 
 			protected override Func<NObject, object> GetObjectToCollection()
 			{
-				return (obj) => ((NSurveillanceEventDetails)obj)._bestMatches;
+				return (obj) => ((NSurveillanceEventDetails)obj)._currnetMatches;
 			}
 
 			protected override int GetNative(HNObject handle, int index, out HNObject hValue)
