@@ -114,7 +114,7 @@ namespace Neurotec.Surveillance
 		private static extern int NSurveillanceRemoveAllTemplates(HNObject hSurveillance);
 
 		[DllImport(DllName)]
-		private static extern int NSurveillanceGetTemplateIdsN(HNObject hSurveillance, IntPtr arhTemplateIds, int tempalteIdsLength);
+		private static extern int NSurveillanceGetTemplateIdsN(HNObject hSurveillance, IntPtr arhTemplateIds, int templateIdsLength);
 
 		#endregion
 

@@ -133,22 +133,22 @@ namespace Neurotec.Surveillance
 		}
 
 		[DllImport("NSurveillance", CallingConvention = CallingConvention.Cdecl, BestFitMapping = false)]
-		private static extern int NSurveillanceEngineDetectAsync(HNObject hEngine, HNObject hImage, out HNObject hAsyncOpetation);
+		private static extern int NSurveillanceEngineDetectAsync(HNObject hEngine, HNObject hImage, out HNObject hAsyncOperation);
 
 		/// <summary>
 		/// Same ownership rule as Detect: the operation handle is released if wrapping it fails.
 		/// </summary>
 		public NAsyncOperation<NSurveillanceDetectionResult> DetectAsync(NImage image)
 		{
-			HNObject hAsyncOpetation;
-			NResult.Check(NSurveillanceEngineDetectAsync(SafeHandle, ToHandle(image), out hAsyncOpetation));
+			HNObject hAsyncOperation;
+			NResult.Check(NSurveillanceEngineDetectAsync(SafeHandle, ToHandle(image), out hAsyncOperation));
 			try
 			{
-				return NAsyncOperation<NSurveillanceDetectionResult>.FromHandle(hAsyncOpetation);
+				return NAsyncOperation<NSurveillanceDetectionResult>.FromHandle(hAsyncOperation);
 			}
 			catch
 			{
-				hAsyncOpetation.Dispose();
+				hAsyncOperation.Dispose();
 				throw;
 			}
 		}
@@ -179,7 +179,7 @@ namespace Neurotec.Surveillance
 		}
 
 		[DllImport("NSurveillance", CallingConvention = CallingConvention.Cdecl, BestFitMapping = false)]
-		private static extern int NSurveillanceEngineDetectWithParametersAsyncN(HNObject hEngine, HNObject hImage, HNString hParameters, NSurveillanceModalityType modalityOverride, out HNObject hAsyncOpetation);
+		private static extern int NSurveillanceEngineDetectWithParametersAsyncN(HNObject hEngine, HNObject hImage, HNString hParameters, NSurveillanceModalityType modalityOverride, out HNObject hAsyncOperation);
 
 		/// <summary>
 		/// The wrapper is disposed when this method returns, before the asynchronous operation may
@@ -189,15 +189,15 @@ namespace Neurotec.Surveillance
 		{
 			using (NStringWrapper wrapper = new NStringWrapper(parameters))
 			{
-				HNObject hAsyncOpetation;
-				NResult.Check(NSurveillanceEngineDetectWithParametersAsyncN(SafeHandle, ToHandle(image), (HNString)wrapper, modalityOverride, out hAsyncOpetation));
+				HNObject hAsyncOperation;
+				NResult.Check(NSurveillanceEngineDetectWithParametersAsyncN(SafeHandle, ToHandle(image), (HNString)wrapper, modalityOverride, out hAsyncOperation));
 				try
 				{
-					return NAsyncOperation<NSurveillanceDetectionResult>.FromHandle(hAsyncOpetation);
+					return NAsyncOperation<NSurveillanceDetectionResult>.FromHandle(hAsyncOperation);
 				}
 				catch
 				{
-					hAsyncOpetation.Dispose();
+					hAsyncOperation.Dispose();
 					throw;
 				}
 			}

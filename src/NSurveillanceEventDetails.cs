@@ -122,7 +122,7 @@ namespace Neurotec.Surveillance
 
 			protected override Func<NObject, object> GetObjectToCollection()
 			{
-				return (obj) => ((NSurveillanceEventDetails)obj)._currnetMatches;
+				return (obj) => ((NSurveillanceEventDetails)obj)._currentMatches;
 			}
 
 			protected override int GetNative(HNObject handle, int index, out HNObject hValue)
@@ -300,7 +300,7 @@ namespace Neurotec.Surveillance
 		}
 
 		private readonly BestMatchCollection _bestMatches;
-		private readonly CurrentMatchCollection _currnetMatches;
+		private readonly CurrentMatchCollection _currentMatches;
 		private readonly TrackingDetailsCollection _trackingDetailsHistory;
 
 		#endregion
@@ -453,7 +453,7 @@ namespace Neurotec.Surveillance
 			: base(handle)
 		{
 			_bestMatches = new BestMatchCollection(this);
-			_currnetMatches = new CurrentMatchCollection(this);
+			_currentMatches = new CurrentMatchCollection(this);
 			_trackingDetailsHistory = new TrackingDetailsCollection(this);
 		}
 
@@ -663,7 +663,7 @@ namespace Neurotec.Surveillance
 		{
 			get
 			{
-				return _currnetMatches;
+				return _currentMatches;
 			}
 		}
 

@@ -454,7 +454,7 @@ namespace Neurotec.Surveillance
 
 		[DllImport(NSurveillance.DllName, CallingConvention = CallingConvention.Winapi)]
 		private static extern int NSurveillanceSourceCreate(
-			out HNObject phZone);
+			out HNObject phSource);
 
 		#endregion
 
