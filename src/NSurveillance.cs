@@ -250,7 +250,7 @@ namespace Neurotec.Surveillance
 		/// </summary>
 		public static NAsyncOperation OptimizeModelsAsync(NSurveillanceModalityType modalities, bool lowGpuMemoryMode, NGpuIndex indices = NGpuIndex.All, NSurveillanceProgressCallback progressCallback = null)
 		{
-			using (var h = progressCallback != null ? NTypes.CreateCallback(NSurveillance.progressCallback, (NObject)null, progressCallback) : new HNCallback(IntPtr.Zero))
+			using (var h = progressCallback != null ? NTypes.CreateCallback(NSurveillance.progressCallback, null, progressCallback) : new HNCallback(IntPtr.Zero))
 			{
 				HNObject phAsyncOperation;
 				NResult.Check(NSurveillanceOptimizeAllModelsWithProgressAsync(modalities, lowGpuMemoryMode, indices, h, out phAsyncOperation));

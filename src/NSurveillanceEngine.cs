@@ -165,7 +165,7 @@ namespace Neurotec.Surveillance
 			using (NStringWrapper wrapper = new NStringWrapper(parameters))
 			{
 				HNObject hValue;
-				NResult.Check(NSurveillanceEngineDetectWithParametersN(SafeHandle, ToHandle(image), (HNString)wrapper, modalityOverride, out hValue));
+				NResult.Check(NSurveillanceEngineDetectWithParametersN(SafeHandle, ToHandle(image), wrapper, modalityOverride, out hValue));
 				try
 				{
 					return FromHandle<NSurveillanceDetectionResult>(hValue);
@@ -190,7 +190,7 @@ namespace Neurotec.Surveillance
 			using (NStringWrapper wrapper = new NStringWrapper(parameters))
 			{
 				HNObject hAsyncOperation;
-				NResult.Check(NSurveillanceEngineDetectWithParametersAsyncN(SafeHandle, ToHandle(image), (HNString)wrapper, modalityOverride, out hAsyncOperation));
+				NResult.Check(NSurveillanceEngineDetectWithParametersAsyncN(SafeHandle, ToHandle(image), wrapper, modalityOverride, out hAsyncOperation));
 				try
 				{
 					return NAsyncOperation<NSurveillanceDetectionResult>.FromHandle(hAsyncOperation);

@@ -598,7 +598,7 @@ namespace Neurotec.Surveillance
 		{
 			get
 			{
-				Rectangle value = default(Rectangle);
+				Rectangle value;
 				NResult.Check(NsedGetRectangle(SafeHandle, out value));
 				return value;
 			}

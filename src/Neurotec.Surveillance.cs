@@ -575,7 +575,7 @@ namespace Neurotec.Surveillance
 
 		private static HNObject Create(string id, int score, NMatchingDetails details)
 		{
-			HNObject h = null;
+			HNObject h;
 			// The managed string is wrapped as a native string only for the create call and
 			// released when the block ends, on success or failure.
 			using (NStringWrapper wrapper = new NStringWrapper(id))
@@ -588,7 +588,7 @@ namespace Neurotec.Surveillance
 
 		private static HNObject Create(string id, int score)
 		{
-			HNObject h = null;
+			HNObject h;
 			using (NStringWrapper wrapper = new NStringWrapper(id))
 			{
 				NResult.Check(NsedMatchResultCreate(wrapper.Handle, score, out h));

@@ -49,7 +49,7 @@ namespace Neurotec.Surveillance.Encoding
 		/// </summary>
 		private static HNObject Create(int gpuIndex)
 		{
-			HNObject handle = null;
+			HNObject handle;
 			NResult.Check(NGpuJpegEncoderCreate(gpuIndex, out handle));
 			return handle;
 		}
